@@ -10,7 +10,6 @@ public class Game
 	public jAddsReader adds;
 	public Car car;
 	public JHighScore highScore;
-	public GameObject brakePrefab;
 
 	public Game()
 	{
@@ -53,7 +52,7 @@ public class Game
 		car.skidSprite.AddComponent<Renderer>();
 		car.skidSprite.SetActive(false);
 		car.carRenderPrefab = new GameObject("CarBody");
-		brakePrefab = Make("BrakeLights", car.carRenderPrefab, true);
+		var brakePrefab = Make("BrakeLights", car.carRenderPrefab, true);
 		brakePrefab.AddComponent<Renderer>().enabled = false;
 		brakePrefab.AddComponent<BrakeObject>();
 		Engine.scene.RemoveAll(o => o == car.skidSprite || o == car.carRenderPrefab || o == brakePrefab);
@@ -84,7 +83,7 @@ public class Game
 		return o;
 	}
 
-	public static void Frames(int n)
+	static void Frames(int n)
 	{
 		for (int i = 0; i < n; i++) Engine.Frame();
 	}
@@ -101,19 +100,20 @@ public class Game
 		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		try
 		{
-			int n = w.Length > 2 && w[0] != "event" ? int.Parse(w[2]) : 1;
+			int N() => w.Length > 2 ? int.Parse(w[2]) : 1;
 			switch (w[0] + (w[0] == "click" || w[0] == "answer" ? " " + w[1] : ""))
 			{
 				case "wait": Frames(int.Parse(w[1])); break;
 				case "key":
 					Input.keys.Add(Enum.Parse<KeyCode>(w[1]));
-					Frames(n);
+					Frames(N());
 					Input.Release();
 					break;
 				case "touch":
-					Touch(float.Parse(w[1]), TouchPhase.Began);
-					for (int i = 1; i < n; i++) Touch(float.Parse(w[1]), TouchPhase.Stationary);
-					Touch(float.Parse(w[1]), TouchPhase.Ended);
+					float x = float.Parse(w[1]);
+					Touch(x, TouchPhase.Began);
+					for (int i = N(); i > 1; i--) Touch(x, TouchPhase.Stationary);
+					Touch(x, TouchPhase.Ended);
 					break;
 				case "hit":
 					var other = new GameObject("Hit") { tag = w[1] };

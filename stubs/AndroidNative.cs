@@ -9,7 +9,6 @@ namespace UnionAssets.FLE
 {
 	public class CEvent
 	{
-		public string name;
 		public object data;
 	}
 }
@@ -51,7 +50,7 @@ public class AndroidAdMobController : SA_Singleton<AndroidAdMobController>
 	public void dispatch(string eventName, object data)
 	{
 		Debug.Log("AdMob: event " + eventName);
-		if (listeners.TryGetValue(eventName, out var list)) foreach (var l in list) l(new CEvent { name = eventName, data = data });
+		if (listeners.TryGetValue(eventName, out var list)) foreach (var l in list) l(new CEvent { data = data });
 	}
 
 	public GoogleMobileAdBanner CreateAdBanner(TextAnchor anchor, GADBannerSize size)
