@@ -248,6 +248,7 @@ public class Car : MonoBehaviour {
 		rb.velocity = new Vector3(0.0f, 0.0f, 0.0f);
 
 		GameOverMode = false;
+		lastSkid = null;
 		backLine.transform.position = new Vector3(0, 4, transform.position.z-70);
       	Destroy(carRenderObject);
 		Start();

@@ -148,7 +148,6 @@ public class jAddsReader : MonoBehaviour
             //Randomly get one of the Adds to display
             int iTotalNumOfAdds = renteMexAdds.Length;
             int number = UnityEngine.Random.Range(0, iTotalNumOfAdds - 1);
-            number = 2;
             if (number >= iTotalNumOfAdds)
             {
                 return;

@@ -214,15 +214,18 @@ public class GameTests
 	[Fact]
 	public void OwnVideoAdPlaysAfterTheSecondGameOver()
 	{
-		Launch();
+		// each launch picks a line of the ad list at random
+		var picked = Enumerable.Range(0, 20).Select(i => { Launch(); return game.adds.urls[0]; }).ToList();
+		Assert.True(picked.Distinct().Count() > 1);
+		string ad = picked.Last().Split('/')[4];
 		ShortGame();
 		Assert.False(game.adds.jAddsMenu.activeSelf);
 		ShortGame();
 		Assert.True(game.adds.jAddsMenu.activeSelf);
 		var frames = Enumerable.Range(0, 40).Select(i => { Engine.Frame(); return game.adds.MovieTextureObject.GetComponent<UITexture>().mainTexture.name; });
-		Assert.Equal(new[] { 0, 1, 2 }.Select(i => "http://adserver.example/rentemex/citydash/" + i + ".png"), frames.Distinct().OrderBy(n => n));
+		Assert.Equal(Enumerable.Range(0, ad == "citydash" ? 3 : 2).Select(i => "http://adserver.example/rentemex/" + ad + "/" + i + ".png"), frames.Distinct().OrderBy(n => n));
 		Run("click ad-yes");
-		Assert.Contains("Application.OpenURL http://adserver.example/games/citydash", output.ToString());
+		Assert.Contains("Application.OpenURL http://adserver.example/games/" + ad, output.ToString());
 		Assert.False(game.adds.jAddsMenu.activeSelf);
 		game.adds.PlayVideoAddRenteMex();
 		Run("click ad-no");
