@@ -39,7 +39,7 @@ public class Car : MonoBehaviour {
 		//Setup Car Rigid Body
 		rb.isKinematic = false;
 
-		carRenderObject = ((GameObject)Instantiate(carRenderPrefab, carRenderPrefab.transform.position, transform.rotation));
+		carRenderObject = (GameObject)Instantiate(carRenderPrefab, carRenderPrefab.transform.position, transform.rotation);
 		carRenderObject.transform.parent = transform;
         carRenderObject.transform.position = new Vector3(0, 0, 0);
         carRenderObject.transform.Rotate(0, 180, 0);
@@ -126,13 +126,13 @@ public class Car : MonoBehaviour {
 
             if (!GameOverMode)//Don't move the car if the game is over
             {         
-                rb.MovePosition(transform.position + transform.forward * (75f) * Time.fixedDeltaTime);
+                rb.MovePosition(transform.position + transform.forward * 75f * Time.fixedDeltaTime);
 
                 localVel = transform.InverseTransformDirection(rb.velocity);
 
                 if (localVel.z < 60 || localVel.z < -60)
                 {
-                    rb.AddForce(transform.forward * (1400f) * Time.fixedDeltaTime);
+                    rb.AddForce(transform.forward * 1400f * Time.fixedDeltaTime);
                 }
 
                 if (Input.GetKey(KeyCode.A) || left == true)

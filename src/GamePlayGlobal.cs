@@ -71,7 +71,7 @@ public class GamePlayGlobal : MonoBehaviour {
 		bPurchasedNoAdds = false;
 		if(ES2.Exists("bPurchasedNoAdds"))
 		{
-			bPurchasedNoAdds = ES2.Load<bool>("bPurchasedNoAdds");;
+			bPurchasedNoAdds = ES2.Load<bool>("bPurchasedNoAdds");
 		}
 		GetComponentInChildren<jAddsReader>().SetShowAdds(bPurchasedNoAdds);
 		
@@ -79,7 +79,7 @@ public class GamePlayGlobal : MonoBehaviour {
 		mute = false;
 		if(ES2.Exists("bmute"))
 		{
-			mute = ES2.Load<bool>("bmute");;
+			mute = ES2.Load<bool>("bmute");
 		}
 		if(mute)
 		{
