@@ -240,8 +240,7 @@ public class Car : MonoBehaviour {
 	{
 		ParticleCar.SetActive(true);
 
-		GamePlay e = (GamePlay)gamePlay.GetComponent(typeof(GamePlay));
-        e.Reset();
+		gamePlay.GetComponent<GamePlay>().Reset();
 		transform.rotation = Quaternion.identity;
 		transform.position = new Vector3(0, 1.77f, 0);
 
