@@ -41,7 +41,7 @@ public class Car : MonoBehaviour {
 
 		carRenderObject = (GameObject)Instantiate(carRenderPrefab, carRenderPrefab.transform.position, transform.rotation);
 		carRenderObject.transform.parent = transform;
-        carRenderObject.transform.position = new Vector3(0, 0, 0);
+        carRenderObject.transform.position = Vector3.zero;
         carRenderObject.transform.Rotate(0, 180, 0);
 	}
 
@@ -226,8 +226,8 @@ public class Car : MonoBehaviour {
 	        carRenderObject.GetComponentInChildren<BrakeObject>().Brake();
 			
 			rb.isKinematic = true;
-			rb.velocity = new Vector3(0.0f, 0.0f, 0.0f);
-			rb.angularVelocity = new Vector3(0.0f, 0.0f, 0.0f);
+			rb.velocity = Vector3.zero;
+			rb.angularVelocity = Vector3.zero;
 			if(!GameOverMode)
 			{
 				Invoke("ResetGame", 2);
@@ -244,7 +244,7 @@ public class Car : MonoBehaviour {
 		transform.rotation = Quaternion.identity;
 		transform.position = new Vector3(0, 1.77f, 0);
 
-		rb.velocity = new Vector3(0.0f, 0.0f, 0.0f);
+		rb.velocity = Vector3.zero;
 
 		GameOverMode = false;
 		lastSkid = null;

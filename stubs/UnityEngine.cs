@@ -224,6 +224,7 @@ namespace UnityEngine
 	{
 		public float x, y, z;
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+		public static Vector3 zero => new Vector3(0, 0, 0);
 		internal N.Vector3 v => new N.Vector3(x, y, z);
 		internal Vector3(N.Vector3 v) : this(v.X, v.Y, v.Z) { }
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.v + b.v);
