@@ -22,7 +22,7 @@ public class jAddsReader : MonoBehaviour
     public WWW[] wwwList;
     private int currentFrame;
 
-    float frames;
+    float frameTimer;
     float totalTimeFrame;
 
 
@@ -125,8 +125,8 @@ public class jAddsReader : MonoBehaviour
 
             if (PlayingVideo && jAddsMenu.activeSelf)
             {
-                frames += Time.deltaTime;
-                if (frames >= totalTimeFrame)
+                frameTimer += Time.deltaTime;
+                if (frameTimer >= totalTimeFrame)
                 {
                     MovieTextureObject.GetComponent<UITexture>().mainTexture = images[currentFrame];
                     //Increment Frame
@@ -135,7 +135,7 @@ public class jAddsReader : MonoBehaviour
                     {
                         currentFrame = 0;
                     }
-                    frames = 0.0f;
+                    frameTimer = 0.0f;
                 }
             }
         }
@@ -258,8 +258,8 @@ public class jAddsReader : MonoBehaviour
 
     private void OnInAppRequest(CEvent e)
     {
-        string prodcutId = (string)e.data;
-        AN_PoupsProxy.showMessage("In App Request", "In App Request for product Id: " + prodcutId + " received");
+        string productId = (string)e.data;
+        AN_PoupsProxy.showMessage("In App Request", "In App Request for product Id: " + productId + " received");
 
         SA_Singleton<AndroidAdMobController>.instance.RecordInAppResolution(GADInAppResolution.RESOLUTION_SUCCESS);
     }
